@@ -98,9 +98,14 @@ namespace Microsoft.SharePoint
 
         public T this[int index] => wrap(Elements.ElementAt(index));
 
+        XmlElement FirstWith(string attribute, string value)
+        {
+            return Elements.FirstOrDefault(e => string.Equals(e.GetAttribute(attribute), value, StringComparison.OrdinalIgnoreCase));
+        }
+
         internal bool Has(string attribute, string value)
         {
-            return Elements.Any(e => string.Equals(e.GetAttribute(attribute), value, StringComparison.OrdinalIgnoreCase));
+            return FirstWith(attribute, value) != null;
         }
 
         /// <summary>
@@ -108,11 +113,12 @@ namespace Microsoft.SharePoint
         /// </summary>
         internal T Find(string attribute, string value)
         {
-            if (!Has(attribute, value))
+            XmlElement element = FirstWith(attribute, value);
+            if (element == null)
             {
                 throw new ArgumentException(value + " was not found.");
             }
-            return wrap(Elements.First(e => string.Equals(e.GetAttribute(attribute), value, StringComparison.OrdinalIgnoreCase)));
+            return wrap(element);
         }
 
         internal XmlElement Append(XmlElement element)
@@ -268,9 +274,7 @@ namespace Microsoft.SharePoint
             {
                 throw new ArgumentException("The web site address " + name + " is already in use.");
             }
-            XmlElement web = Append(SPFarmStore.NewElement("web", "name", name, "title", title, "description", description, "language", localeId.ToString(), "template", template, "id", Guid.NewGuid().ToString()));
-            web.SetAttribute("inheritsPermissions", useUniquePermissions ? "false" : "true");
-            return new SPWeb(web);
+            return new SPWeb(Append(SPFarmStore.NewElement("web", "name", name, "title", title, "description", description, "language", localeId.ToString(), "template", template, "id", Guid.NewGuid().ToString(), "inheritsPermissions", useUniquePermissions ? "false" : "true")));
         }
     }
 
