@@ -13,19 +13,23 @@ namespace SharePoint_Tool_Kit
         {
             try
             {
-                SPSite oSite = new SPSite(parentSiteURL);
-                SPWeb newWeb = oSite.OpenWeb();
-                // Lets the parent web accept writes made through this object model call without a
-                // form digest.
-                newWeb.AllowUnsafeUpdates = true;
+                using (SPSite oSite = new SPSite(parentSiteURL))
+                using (SPWeb newWeb = oSite.OpenWeb())
+                {
+                    // Lets the parent web accept writes made through this object model call without a
+                    // form digest.
+                    newWeb.AllowUnsafeUpdates = true;
 
-                SPWebCollection subsite = newWeb.Webs;
+                    SPWebCollection subsite = newWeb.Webs;
 
-                // localID must be non-negative; Convert.ToUInt32 throws OverflowException on a
-                // negative value, which surfaces as Failure.
-                SPWeb oWeb = subsite.Add(url, name, description, Convert.ToUInt32(localID), template, useUniquePermissions, false );
-                oWeb.Navigation.UseShared = true;
-                return "Success";
+                    // localID must be non-negative; Convert.ToUInt32 throws OverflowException on a
+                    // negative value, which surfaces as Failure.
+                    using (SPWeb oWeb = subsite.Add(url, name, description, Convert.ToUInt32(localID), template, useUniquePermissions, false ))
+                    {
+                        oWeb.Navigation.UseShared = true;
+                    }
+                    return "Success";
+                }
             }
             catch (Exception ex)
             {
@@ -47,14 +51,16 @@ namespace SharePoint_Tool_Kit
         {
             try
             {
-                SPSite oSite = new SPSite("http://" + serverName + "/" + siteDirectoryURL);
-                SPWeb newWeb = oSite.OpenWeb();
-                SPListItem oItem = newWeb.Lists["Sites"].Items.Add();
-                oItem["URL"] = "http://" + serverName + "/" + siteDirectoryURL + "/" + uRL;
-                oItem["Title"] = title;
-                oItem["Description"] = description;
-                oItem.Update();
-                return "Success";
+                using (SPSite oSite = new SPSite("http://" + serverName + "/" + siteDirectoryURL))
+                using (SPWeb newWeb = oSite.OpenWeb())
+                {
+                    SPListItem oItem = newWeb.Lists["Sites"].Items.Add();
+                    oItem["URL"] = "http://" + serverName + "/" + siteDirectoryURL + "/" + uRL;
+                    oItem["Title"] = title;
+                    oItem["Description"] = description;
+                    oItem.Update();
+                    return "Success";
+                }
             }
             catch (Exception)
             {

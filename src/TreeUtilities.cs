@@ -279,8 +279,9 @@ namespace SharePoint_Tool_Kit
             }
             catch (Exception e)
             {
-                // Any load error is swallowed, leaving the tree partly built with no message.
+                // A load error leaves the tree partly built; its message shows in the status line.
                 string message = e.Message;
+                mainForm.statusLabel.Text = "Failure: " + message;
             }
             finally
             {
@@ -322,6 +323,7 @@ namespace SharePoint_Tool_Kit
             catch (Exception e)
             {
                 string message = e.Message;
+                mainForm.statusLabel.Text = "Failure: " + message;
             }
             finally
             {
@@ -514,6 +516,7 @@ namespace SharePoint_Tool_Kit
             catch (Exception ex)
             {
                 string message = ex.Message;
+                mainForm.statusLabel.Text = "Failure: " + message;
             }
         }
 
@@ -531,6 +534,7 @@ namespace SharePoint_Tool_Kit
             catch (Exception ex)
             {
                 string message = ex.Message;
+                mainForm.statusLabel.Text = "Failure: " + message;
             }
         }
 

@@ -138,7 +138,7 @@ namespace Microsoft.SharePoint
         }
     }
 
-    public class SPSite
+    public class SPSite : IDisposable
     {
         readonly XmlElement element;
         readonly string requestUrl;
@@ -189,6 +189,11 @@ namespace Microsoft.SharePoint
         {
             element.ParentNode.RemoveChild(element);
         }
+
+        // Nothing to release: the farm is held in memory.
+        public void Dispose()
+        {
+        }
     }
 
     public class SPSiteCollection : SPElementCollection<SPSite>
@@ -212,7 +217,7 @@ namespace Microsoft.SharePoint
         }
     }
 
-    public class SPWeb
+    public class SPWeb : IDisposable
     {
         internal readonly XmlElement Element;
 
@@ -256,6 +261,11 @@ namespace Microsoft.SharePoint
         public void Delete()
         {
             Element.ParentNode.RemoveChild(Element);
+        }
+
+        // Nothing to release: the farm is held in memory.
+        public void Dispose()
+        {
         }
     }
 

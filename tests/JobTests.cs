@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using System.Xml;
 using Microsoft.SharePoint;
@@ -46,11 +47,13 @@ namespace SharePoint_Tool_Kit.Tests
             return node.ContextMenuStrip.Items.Cast<ToolStripItem>().Select(i => i.Text).ToArray();
         }
 
-        // Selects the node and clicks its right-click menu item, as a user does.
+        // Right-clicks the node, which the tree reports before it opens the node's menu, and clicks
+        // the menu item, as a user does.
         static void Click(TreeView tree, string node, string item)
         {
-            tree.SelectedNode = Find(tree.Nodes, node);
-            tree.SelectedNode.ContextMenuStrip.Items.Cast<ToolStripItem>().First(i => i.Text == item).PerformClick();
+            TreeNode treeNode = Find(tree.Nodes, node);
+            typeof(TreeView).GetMethod("OnNodeMouseClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(tree, new object[] { new TreeNodeMouseClickEventArgs(treeNode, MouseButtons.Right, 1, 0, 0) });
+            treeNode.ContextMenuStrip.Items.Cast<ToolStripItem>().First(i => i.Text == item).PerformClick();
         }
 
         void Click(string site, string item)
