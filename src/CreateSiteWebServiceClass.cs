@@ -9,22 +9,22 @@ namespace SharePoint_Tool_Kit
     class CreateSiteWebServiceClass
     {
         #region WebMethods
-        public string CreateWSSSite(string parentSiteURL, string url, string name, string description, int localID, string template, bool useUniquePermissions )
+        public string CreateWSSSite(string parentSiteURL, string url, string name, string description, int localeID, string template, bool useUniquePermissions )
         {
             try
             {
                 using (SPSite oSite = new SPSite(parentSiteURL))
-                using (SPWeb newWeb = oSite.OpenWeb())
+                using (SPWeb parentWeb = oSite.OpenWeb())
                 {
                     // Lets the parent web accept writes made through this object model call without a
                     // form digest.
-                    newWeb.AllowUnsafeUpdates = true;
+                    parentWeb.AllowUnsafeUpdates = true;
 
-                    SPWebCollection subsite = newWeb.Webs;
+                    SPWebCollection subsites = parentWeb.Webs;
 
-                    // localID must be non-negative; Convert.ToUInt32 throws OverflowException on a
+                    // localeID must be non-negative; Convert.ToUInt32 throws OverflowException on a
                     // negative value, which surfaces as Failure.
-                    using (SPWeb oWeb = subsite.Add(url, name, description, Convert.ToUInt32(localID), template, useUniquePermissions, false ))
+                    using (SPWeb oWeb = subsites.Add(url, name, description, Convert.ToUInt32(localeID), template, useUniquePermissions, false ))
                     {
                         oWeb.Navigation.UseShared = true;
                     }
@@ -47,15 +47,15 @@ namespace SharePoint_Tool_Kit
             }
         }
 
-        public string RegisterInSiteDirectory(string serverName, string siteDirectoryURL, string uRL, string title, string description)
+        public string RegisterInSiteDirectory(string serverName, string siteDirectoryURL, string url, string title, string description)
         {
             try
             {
                 using (SPSite oSite = new SPSite("http://" + serverName + "/" + siteDirectoryURL))
-                using (SPWeb newWeb = oSite.OpenWeb())
+                using (SPWeb siteDirectoryWeb = oSite.OpenWeb())
                 {
-                    SPListItem oItem = newWeb.Lists["Sites"].Items.Add();
-                    oItem["URL"] = "http://" + serverName + "/" + siteDirectoryURL + "/" + uRL;
+                    SPListItem oItem = siteDirectoryWeb.Lists["Sites"].Items.Add();
+                    oItem["URL"] = "http://" + serverName + "/" + siteDirectoryURL + "/" + url;
                     oItem["Title"] = title;
                     oItem["Description"] = description;
                     oItem.Update();

@@ -67,10 +67,10 @@ namespace SharePoint_Tool_Kit
         private void createSubSiteButton_Click(object sender, EventArgs e)
         {
             CreateSiteWebServiceClass webService = new CreateSiteWebServiceClass();
-            int localID;
-            if (int.TryParse(subSiteLocaleIDTextBox.Text, out localID))
+            int localeID;
+            if (int.TryParse(subSiteLocaleIDTextBox.Text, out localeID))
             {
-                statusLabel.Text = webService.CreateWSSSite(subSiteParentSiteURLTextBox.Text, subSiteURLTextBox.Text, subSiteTitleTextBox.Text, subSiteDescriptionTextBox.Text, localID, subSiteTemplateTextBox.Text, uniquePermissionsCheckBox.Checked);
+                statusLabel.Text = webService.CreateWSSSite(subSiteParentSiteURLTextBox.Text, subSiteURLTextBox.Text, subSiteTitleTextBox.Text, subSiteDescriptionTextBox.Text, localeID, subSiteTemplateTextBox.Text, uniquePermissionsCheckBox.Checked);
             }
             else
             {

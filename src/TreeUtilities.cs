@@ -85,9 +85,9 @@ namespace SharePoint_Tool_Kit
             {
                 // The tag id comes from site.ID, so it is fed to the SPSite constructor that takes
                 // a site-collection Guid.
-                Guid guild = new Guid(GetGuidFromNodeTag(webNode.Tag.ToString()));
+                Guid siteGuid = new Guid(GetGuidFromNodeTag(webNode.Tag.ToString()));
 
-                SPSite site = new SPSite(guild);
+                SPSite site = new SPSite(siteGuid);
                 SPWeb currentWeb = site.OpenWeb();
 
                 AddChildWebs(currentWeb, webNode);
@@ -137,7 +137,7 @@ namespace SharePoint_Tool_Kit
         {
             count++;
 
-            ContextMenuStrip s = new ContextMenuStrip();
+            ContextMenuStrip contextMenu = new ContextMenuStrip();
 
             bool isTopLevelSiteNode = false;
 
@@ -159,48 +159,48 @@ namespace SharePoint_Tool_Kit
             {
                 ToolStripItem createTopLevelSiteItem = new ToolStripMenuItem("Add Top Level Site");
                 createTopLevelSiteItem.Click += new EventHandler(createTopLevelSiteItem_Click);
-                s.Items.Add(createTopLevelSiteItem);
+                contextMenu.Items.Add(createTopLevelSiteItem);
 
                 ToolStripItem createTopLevelSiteViaWebServicesItem = new ToolStripMenuItem("Add Top Level Site Via Web Services");
                 createTopLevelSiteViaWebServicesItem.Click += new EventHandler(createTopLevelSiteViaWebServicesItem_Click);
-                s.Items.Add(createTopLevelSiteViaWebServicesItem);
+                contextMenu.Items.Add(createTopLevelSiteViaWebServicesItem);
             }
             else
             {
                 ToolStripItem createSubSiteItem = new ToolStripMenuItem("Add Sub Site");
                 createSubSiteItem.Click += new EventHandler(createSubSiteItem_Click);
-                s.Items.Add(createSubSiteItem);
+                contextMenu.Items.Add(createSubSiteItem);
             }
 
             ToolStripItem siteMetaDataItem = new ToolStripMenuItem("Query Meta Data");
             siteMetaDataItem.Click += new EventHandler(siteMetaDataItem_Click);
-            s.Items.Add(siteMetaDataItem);
+            contextMenu.Items.Add(siteMetaDataItem);
 
             ToolStripItem queryEditQuickLaunchItems = new ToolStripMenuItem("Query / Edit QuickLaunch Menu Items");
             queryEditQuickLaunchItems.Click += new EventHandler(queryEditQuickLaunchItems_Click);
-            s.Items.Add(queryEditQuickLaunchItems);
+            contextMenu.Items.Add(queryEditQuickLaunchItems);
 
             ToolStripItem addTopNavigationItem = new ToolStripMenuItem("Query / Edit Top Navigation Menu Items");
             addTopNavigationItem.Click += new EventHandler(addTopNavigationItem_Click);
-            s.Items.Add(addTopNavigationItem);
+            contextMenu.Items.Add(addTopNavigationItem);
 
             ToolStripItem deleteSiteItem = new ToolStripMenuItem("Delete Site");
             deleteSiteItem.Click += new EventHandler(deleteSiteItem_Click);
-            s.Items.Add(deleteSiteItem);
+            contextMenu.Items.Add(deleteSiteItem);
 
             ToolStripItem listInSiteDirectoryItem = new ToolStripMenuItem("List In Site Directory");
             listInSiteDirectoryItem.Click += new EventHandler(listInSiteDirectoryItem_Click);
-            s.Items.Add(listInSiteDirectoryItem);
+            contextMenu.Items.Add(listInSiteDirectoryItem);
 
             ToolStripItem editUserPermissionsItem = new ToolStripMenuItem("Edit User Permissions");
             editUserPermissionsItem.Click += new EventHandler(editUserPermissionsItem_Click);
-            s.Items.Add(editUserPermissionsItem);
+            contextMenu.Items.Add(editUserPermissionsItem);
 
             ToolStripItem createListsItem = new ToolStripMenuItem("Create / Query Lists");
             createListsItem.Click += new EventHandler(createListsItem_Click);
-            s.Items.Add(createListsItem);
+            contextMenu.Items.Add(createListsItem);
 
-            node.ContextMenuStrip = s;
+            node.ContextMenuStrip = contextMenu;
         }
 
         private void listInSiteDirectoryItem_Click(object sender, EventArgs e)
@@ -356,17 +356,17 @@ namespace SharePoint_Tool_Kit
 
         private void AddQuickLaunchNodeContextMenu(TreeNode node)
         {
-            ContextMenuStrip s = new ContextMenuStrip();
+            ContextMenuStrip contextMenu = new ContextMenuStrip();
 
             ToolStripItem deleteQuickLaunchNodeItem = new ToolStripMenuItem("Delete Quick Launch Item");
             deleteQuickLaunchNodeItem.Click +=new EventHandler(deleteQuickLaunchNodeItem_Click);
-            s.Items.Add(deleteQuickLaunchNodeItem);
+            contextMenu.Items.Add(deleteQuickLaunchNodeItem);
 
             ToolStripItem addQuickLaunchNodeItem = new ToolStripMenuItem("Add Quick Launch Item");
             addQuickLaunchNodeItem.Click += new EventHandler(addQuickLaunchNodeItem_Click);
-            s.Items.Add(addQuickLaunchNodeItem);
+            contextMenu.Items.Add(addQuickLaunchNodeItem);
 
-            node.ContextMenuStrip = s;
+            node.ContextMenuStrip = contextMenu;
         }
 
         private void AddChildTopNavigationNodes(SPNavigationNode topNavigationNode, TreeNode parentNode)
@@ -390,17 +390,17 @@ namespace SharePoint_Tool_Kit
 
         private void AddTopNavigationNodeContextMenu(TreeNode node)
         {
-            ContextMenuStrip s = new ContextMenuStrip();
+            ContextMenuStrip contextMenu = new ContextMenuStrip();
 
             ToolStripItem deleteTopNavigationNodeItem = new ToolStripMenuItem("Delete Top Navigation Item");
             deleteTopNavigationNodeItem.Click += new EventHandler(deleteTopNavigationNodeItem_Click);
-            s.Items.Add(deleteTopNavigationNodeItem);
+            contextMenu.Items.Add(deleteTopNavigationNodeItem);
 
             ToolStripItem addTopNavigationNodeItem = new ToolStripMenuItem("Add Top Navigation Item");
             addTopNavigationNodeItem.Click += new EventHandler(addTopNavigationNodeItem_Click);
-            s.Items.Add(addTopNavigationNodeItem);
+            contextMenu.Items.Add(addTopNavigationNodeItem);
 
-            node.ContextMenuStrip = s;
+            node.ContextMenuStrip = contextMenu;
         }
 
         private void deleteQuickLaunchNodeItem_Click(object sender, EventArgs e)
