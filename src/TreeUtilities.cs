@@ -180,9 +180,9 @@ namespace SharePoint_Tool_Kit
             queryEditQuickLaunchItems.Click += new EventHandler(queryEditQuickLaunchItems_Click);
             contextMenu.Items.Add(queryEditQuickLaunchItems);
 
-            ToolStripItem addTopNavigationItem = new ToolStripMenuItem("Query / Edit Top Navigation Menu Items");
-            addTopNavigationItem.Click += new EventHandler(addTopNavigationItem_Click);
-            contextMenu.Items.Add(addTopNavigationItem);
+            ToolStripItem queryEditTopNavigationItems = new ToolStripMenuItem("Query / Edit Top Navigation Menu Items");
+            queryEditTopNavigationItems.Click += new EventHandler(queryEditTopNavigationItems_Click);
+            contextMenu.Items.Add(queryEditTopNavigationItems);
 
             ToolStripItem deleteSiteItem = new ToolStripMenuItem("Delete Site");
             deleteSiteItem.Click += new EventHandler(deleteSiteItem_Click);
@@ -520,7 +520,7 @@ namespace SharePoint_Tool_Kit
             }
         }
 
-        private void addTopNavigationItem_Click(object sender, EventArgs e)
+        private void queryEditTopNavigationItems_Click(object sender, EventArgs e)
         {
             try
             {
