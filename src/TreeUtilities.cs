@@ -68,7 +68,7 @@ namespace SharePoint_Tool_Kit
                 foreach (SPSite site in spSites)
                 {
                     SPWeb web = site.OpenWeb();
-                    TreeNode node = new TreeNode(web.Title.ToString());
+                    TreeNode node = new TreeNode(web.Title);
                     // Tag format is "id~~url". The url half is what GetSPWebFromTreeNode reopens;
                     // the id half is read back in Step Two.
                     node.Tag = site.ID.ToString() + "~~" + site.Url;
@@ -280,8 +280,7 @@ namespace SharePoint_Tool_Kit
             catch (Exception e)
             {
                 // A load error leaves the tree partly built; its message shows in the status line.
-                string message = e.Message;
-                mainForm.statusLabel.Text = "Failure: " + message;
+                mainForm.statusLabel.Text = "Failure: " + e.Message;
             }
             finally
             {
@@ -322,8 +321,7 @@ namespace SharePoint_Tool_Kit
             }
             catch (Exception e)
             {
-                string message = e.Message;
-                mainForm.statusLabel.Text = "Failure: " + message;
+                mainForm.statusLabel.Text = "Failure: " + e.Message;
             }
             finally
             {
@@ -515,8 +513,7 @@ namespace SharePoint_Tool_Kit
             }
             catch (Exception ex)
             {
-                string message = ex.Message;
-                mainForm.statusLabel.Text = "Failure: " + message;
+                mainForm.statusLabel.Text = "Failure: " + ex.Message;
             }
         }
 
@@ -533,8 +530,7 @@ namespace SharePoint_Tool_Kit
             }
             catch (Exception ex)
             {
-                string message = ex.Message;
-                mainForm.statusLabel.Text = "Failure: " + message;
+                mainForm.statusLabel.Text = "Failure: " + ex.Message;
             }
         }
 
